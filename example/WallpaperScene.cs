@@ -3,6 +3,7 @@ using LostPolygon.uLiveWallpaper;
 using Selrilin.LiveWallppaper.Scene;
 using System;
 using System.Globalization;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -86,9 +87,8 @@ namespace Selrilin.LiveWallppaper.Example
         /// </summary>
         public static void Set(object target, string field, object value)
         {
-            target.GetType().GetField(field,
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
-                System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .SetValue(target, value);
         }
 
         /// <summary>
