@@ -9,11 +9,16 @@ namespace Selrilin.LiveWallppaper.Tests
 {
     public class ScriptTests : SceneTest
     {
-        [Fact]
-        public void KeyPressSavesScreenshotOfSetSizeNextFrame()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void KeyPressSavesScreenshotOfSetSizeNextFrame(bool folderExists)
         {
             Application.dataPath = Directory.CreateTempSubdirectory().FullName;
-            Directory.CreateDirectory(Path.Combine(Application.dataPath, "screenshots"));
+            if (folderExists)
+            {
+                Directory.CreateDirectory(Path.Combine(Application.dataPath, "screenshots"));
+            }
             var camera = new GameObject("Main Camera");
             camera.AddComponent<Camera>();
             var screenShot = camera.AddComponent<ScreenShot>();
@@ -21,7 +26,7 @@ namespace Selrilin.LiveWallppaper.Tests
             screenShot.Height = 6;
 
             EngineLoop.RunFrame(WallpaperScene.FrameTime);
-            Assert.Empty(Directory.GetFiles(Path.Combine(Application.dataPath, "screenshots")));
+            Assert.Empty(Directory.GetFiles(Application.dataPath, "*.png", SearchOption.AllDirectories));
             string before = ScreenShot.ScreenShotName(8, 6);
             Input.PressKey("k");
             EngineLoop.RunFrame(WallpaperScene.FrameTime);

@@ -51,11 +51,13 @@ namespace IxreDex.Utils
                 RenderTexture.active = null;
                 Destroy(rt);
                 byte[] bytes = screenShot.EncodeToPNG();
+                Destroy(screenShot);
                 string filename = ScreenShotName(Width, Height);
 
-                // Fails if the screenshots folder under the data path does not exist; the
+                // The screenshots folder under the data path is made if it does not exist; the
                 // timestamp in the name keeps shots from overwriting each other unless two land in
                 // the same second.
+                Directory.CreateDirectory(Path.GetDirectoryName(filename));
                 System.IO.File.WriteAllBytes(filename, bytes);
                 Debug.Log(string.Format("Took screenshot to: {0}", filename));
                 TakeScreenShoot = false;
