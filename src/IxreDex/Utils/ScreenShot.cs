@@ -25,7 +25,7 @@ namespace IxreDex.Utils
         {
             return string.Format("{0}/screenshots/screen_{1}x{2}_{3}.png",
                 Application.dataPath, width, height,
-                System.DateTime.Now.ToString("yyyy - MM - dd_HH - mm - ss"));
+                DateTime.Now.ToString("yyyy - MM - dd_HH - mm - ss"));
         }
 
         private void LateUpdate()
@@ -58,7 +58,7 @@ namespace IxreDex.Utils
                 // timestamp in the name keeps shots from overwriting each other unless two land in
                 // the same second.
                 Directory.CreateDirectory(Path.GetDirectoryName(filename));
-                System.IO.File.WriteAllBytes(filename, bytes);
+                File.WriteAllBytes(filename, bytes);
                 Debug.Log(string.Format("Took screenshot to: {0}", filename));
                 TakeScreenShoot = false;
             }
