@@ -48,24 +48,16 @@ namespace Selrilin.LiveWallppaper.Scene
 
             // Reset on enable, so the daily change counts a full day from the last enable.
             lastChangeTime = DateTime.Now;
-            LiveWallpaper.PreferenceChanged +=
-                new LiveWallpaper.PreferenceChangedHandler(liveWallpaperOnPreferenceChanged);
-            LiveWallpaper.VisibilityChanged +=
-                new LiveWallpaper.VisibilityChangedHandler(liveWallpaper_VisibilityChanged);
-            LiveWallpaper.MultiTapDetected +=
-                new LiveWallpaper.MultiTapDetectedHandler(liveWallpaperOnMultytapDetected);
+            LiveWallpaper.PreferenceChanged += liveWallpaperOnPreferenceChanged;
+            LiveWallpaper.VisibilityChanged += liveWallpaper_VisibilityChanged;
+            LiveWallpaper.MultiTapDetected += liveWallpaperOnMultytapDetected;
         }
 
         protected void OnDisable()
         {
-            // Handlers are removed with new delegates of the same method and target, which matches
-            // the subscribed ones.
-            LiveWallpaper.PreferenceChanged -=
-                new LiveWallpaper.PreferenceChangedHandler(liveWallpaperOnPreferenceChanged);
-            LiveWallpaper.VisibilityChanged -=
-                new LiveWallpaper.VisibilityChangedHandler(liveWallpaper_VisibilityChanged);
-            LiveWallpaper.MultiTapDetected -=
-                new LiveWallpaper.MultiTapDetectedHandler(liveWallpaperOnMultytapDetected);
+            LiveWallpaper.PreferenceChanged -= liveWallpaperOnPreferenceChanged;
+            LiveWallpaper.VisibilityChanged -= liveWallpaper_VisibilityChanged;
+            LiveWallpaper.MultiTapDetected -= liveWallpaperOnMultytapDetected;
         }
 
         protected virtual void liveWallpaperOnMultytapDetected(Vector2 lastTapPosition)
